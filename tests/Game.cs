@@ -1,0 +1,37 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one world, shared by every test.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Starts the example's scenes as the program does and runs into the game scene.
+/// </summary>
+static class Game {
+    public static void Start() {
+        Scenes.Start();
+        PlayerLoop.RunFrame();
+    }
+
+    public static GameObject Find(string path) => Program.Find(path);
+
+    public static T Find<T>(string path) => Program.Find(path).GetComponent<T>();
+
+    /// <summary>
+    /// What the game logs while the action runs.
+    /// </summary>
+    public static string Log(Action action) {
+        TextWriter console = Console.Out;
+        StringWriter log = new StringWriter();
+        Console.SetOut(log);
+        try {
+            action();
+        }
+        finally {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+}
