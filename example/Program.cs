@@ -47,7 +47,8 @@ public static class Program {
                 GameObject go = Find(words[1]);
                 Transform t = go.transform;
                 Console.WriteLine(words.Length > 2 ? words[2] + " = " + Member(go, words[2])
-                    : go.name + " active " + go.activeSelf + " position " + t.position + " rotation " + t.eulerAngles);
+                    : go.name + " active " + go.activeSelf + " position " + t.position + " rotation " + t.eulerAngles
+                    + (go.GetComponent<TMPro.TextMeshPro>() is TMPro.TextMeshPro text ? " text " + text.text : ""));
                 break;
             default:
                 Console.WriteLine("? unknown command " + words[0]);

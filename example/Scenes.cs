@@ -1,3 +1,4 @@
+using TMPro;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 
@@ -41,6 +42,11 @@ public static class Scenes {
         BuildMushroomUI("MushroomUI1");
         BuildMushroomUI("MushroomUI2");
 
+        Material player1Color = new Material(Shader.Find("Standard")) { color = new Color(0.2f, 0.4f, 1f) };
+        Material player2Color = new Material(Shader.Find("Standard")) { color = new Color(1f, 0.3f, 0.2f) };
+        BuildPlayer("MultiplayerCharacter(Clone)", TiltFive.PlayerIndex.One, -2f, player1Color, player2Color);
+        BuildPlayer("MultiplayerCharacter(Clone)(1)", TiltFive.PlayerIndex.Two, 2f, player1Color, player2Color);
+
         DestroyUI1 startUI = Make("StartUI").AddComponent<DestroyUI1>();
         startUI.UI = Make("StartPanel", startUI.gameObject);
     }
@@ -54,10 +60,25 @@ public static class Scenes {
         Make("Icon", ui);
         DestroyUI hint = Make("Hint", ui).AddComponent<DestroyUI>();
         hint.UI = Make("HintPanel", hint.gameObject, false);
-        Make("Count", ui);
+        Make("CountText", Make("Count", ui)).AddComponent<TextMeshPro>();
         Redundant redundant = Make("Redundant", ui).AddComponent<Redundant>();
         redundant.redundant = Make("RedundantPanel", redundant.gameObject, false);
         Make("DeathScreen", ui, false);
         Make("VictoryScreen", ui, false);
+    }
+
+    static void BuildPlayer(string name, TiltFive.PlayerIndex number, float x, Material player1Color, Material player2Color) {
+        GameObject player = Make(name);
+        player.transform.position = new Vector3(x, 0f, 0f);
+        ABC_StateManager state = player.AddComponent<ABC_StateManager>();
+        state.healthABC = 100f;
+        player.AddComponent<ABC_MovementController>().playerNumber = number;
+        HealthOverride health = player.AddComponent<HealthOverride>();
+        health.Manager = state;
+        health.lootAudio = player.AddComponent<AudioSource>();
+        health.victoryAudio = player.AddComponent<AudioSource>();
+        health.player1Color = player1Color;
+        health.player2Color = player2Color;
+        health.jacketObject = Make("Jacket", player).AddComponent<SkinnedMeshRenderer>();
     }
 }

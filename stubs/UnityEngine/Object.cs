@@ -26,6 +26,7 @@ namespace UnityEngine {
         public static bool operator !=(Object a, Object b) => !(a == b);
         public override bool Equals(object other) => other is Object obj ? this == obj : other == null && IsNull(this);
         public override int GetHashCode() => base.GetHashCode();
+        public override string ToString() => name + " (" + GetType().FullName + ")";
     }
 
     public enum PrimitiveType { Sphere }
