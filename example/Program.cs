@@ -37,6 +37,9 @@ public static class Program {
                 PlayerLoop.RunFor(float.Parse(words[1]));
                 Console.WriteLine("time " + Time.time.ToString("0.###"));
                 break;
+            case "trigger":
+                TiltFive.Input.SetTrigger(Enum.Parse<TiltFive.PlayerIndex>(words[1], true), TiltFive.ControllerIndex.Right, float.Parse(words[2]));
+                break;
             case "send":
                 Find(words[1]).SendMessage(words[2]);
                 break;

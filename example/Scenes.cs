@@ -44,8 +44,10 @@ public static class Scenes {
 
         Material player1Color = new Material(Shader.Find("Standard")) { color = new Color(0.2f, 0.4f, 1f) };
         Material player2Color = new Material(Shader.Find("Standard")) { color = new Color(1f, 0.3f, 0.2f) };
-        BuildPlayer("MultiplayerCharacter(Clone)", TiltFive.PlayerIndex.One, -2f, player1Color, player2Color);
-        BuildPlayer("MultiplayerCharacter(Clone)(1)", TiltFive.PlayerIndex.Two, 2f, player1Color, player2Color);
+        Material eggMat = new Material(Shader.Find("Standard"));
+        GameObject toggledCanvas = Make("ToggledCanvas", null, false);
+        BuildPlayer("MultiplayerCharacter(Clone)", TiltFive.PlayerIndex.One, -2f, player1Color, player2Color, eggMat, toggledCanvas);
+        BuildPlayer("MultiplayerCharacter(Clone)(1)", TiltFive.PlayerIndex.Two, 2f, player1Color, player2Color, eggMat, toggledCanvas);
 
         DestroyUI1 startUI = Make("StartUI").AddComponent<DestroyUI1>();
         startUI.UI = Make("StartPanel", startUI.gameObject);
@@ -67,9 +69,10 @@ public static class Scenes {
         Make("VictoryScreen", ui, false);
     }
 
-    static void BuildPlayer(string name, TiltFive.PlayerIndex number, float x, Material player1Color, Material player2Color) {
+    static void BuildPlayer(string name, TiltFive.PlayerIndex number, float x, Material player1Color, Material player2Color, Material eggMat, GameObject toggledCanvas) {
         GameObject player = Make(name);
         player.transform.position = new Vector3(x, 0f, 0f);
+        player.AddComponent<SphereCollider>();
         ABC_StateManager state = player.AddComponent<ABC_StateManager>();
         state.healthABC = 100f;
         player.AddComponent<ABC_MovementController>().playerNumber = number;
@@ -80,5 +83,8 @@ public static class Scenes {
         health.player1Color = player1Color;
         health.player2Color = player2Color;
         health.jacketObject = Make("Jacket", player).AddComponent<SkinnedMeshRenderer>();
+        InputFunctions input = player.AddComponent<InputFunctions>();
+        input.eggMat = eggMat;
+        input.toggledUI = toggledCanvas;
     }
 }

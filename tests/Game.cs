@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +20,12 @@ static class Game {
     public static GameObject Find(string path) => Program.Find(path);
 
     public static T Find<T>(string path) => Program.Find(path).GetComponent<T>();
+
+    public static GameObject[] Roots(string name) =>
+        UnityEngine.SceneManagement.SceneManager.GetActiveScene().GetRootGameObjects().Where(g => g.name == name).ToArray();
+
+    public static T Private<T>(object target, string field) =>
+        (T)target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
 
     /// <summary>
     /// What the game logs while the action runs.
