@@ -35,6 +35,12 @@ public static class Scenes {
     static void BuildGame() {
         Make("ForceFPS").AddComponent<ForceFPS>();
 
+        GameObject mainCamera = Make("MainCamera");
+        mainCamera.transform.position = new Vector3(0f, 5f, -10f);
+        mainCamera.AddComponent<Camera>();
+        mainCamera.AddComponent<ABC_CameraShake>();
+        Make("Board").AddComponent<ABC_FreezeRotation>();
+
         PauseCntr pause = Make("PauseController").AddComponent<PauseCntr>();
         pause.player = Make("Player");
         pause.pauseMenu = Make("PauseMenu", null, false);

@@ -18,6 +18,7 @@ public class ABC_CameraShake : MonoBehaviour {
 
 
 	bool					isShaking;
+	float					shakeTimeLeft;
 
 	Vector3 				lastPos;
 	Vector3 				nextPos;
@@ -36,6 +37,7 @@ public class ABC_CameraShake : MonoBehaviour {
 		shakeAmount = new Vector3(Amount, Amount, 0);
 		shakeSpeed = Speed;
 		shakeDuration = Duration;
+		shakeTimeLeft = Duration;
 		isShaking = true;
 	}
 
@@ -84,19 +86,18 @@ public class ABC_CameraShake : MonoBehaviour {
 
 	void LateUpdate() {
 
-		// Any positive duration drives the shake here, including the inspector value before
-		// activation.
-		if(shakeDuration > 0) {
+		// A started shake runs for shakeDuration seconds, its strength easing out along Curve.
+		if(shakeTimeLeft > 0) {
 
-			shakeDuration -= Time.deltaTime;
+			shakeTimeLeft -= Time.deltaTime;
 
-			if(shakeDuration > 0) {
+			if(shakeTimeLeft > 0) {
 
 				// Noise minus 0.5 centres each axis on zero, so an amount of 1 gives roughly ±0.5
 				// units along right or up.
-				nextPos =	(Mathf.PerlinNoise(shakeDuration * shakeSpeed, shakeDuration * shakeSpeed * 2) - 0.5f) * shakeAmount.x * transform.right * Curve.Evaluate(1 - (shakeDuration/shakeDuration)) +
-							(Mathf.PerlinNoise(shakeDuration * shakeSpeed * 2, shakeDuration * shakeSpeed) - 0.5f) * shakeAmount.y * transform.up * Curve.Evaluate(1 - (shakeDuration/shakeDuration));
-				nextFoV = (Mathf.PerlinNoise(shakeDuration * shakeSpeed * 2, shakeDuration * shakeSpeed * 2) - 0.5f) * shakeAmount.z * Curve.Evaluate(1 - (shakeDuration/shakeDuration));
+				nextPos =	(Mathf.PerlinNoise(shakeTimeLeft * shakeSpeed, shakeTimeLeft * shakeSpeed * 2) - 0.5f) * shakeAmount.x * transform.right * Curve.Evaluate(1 - (shakeTimeLeft/shakeDuration)) +
+							(Mathf.PerlinNoise(shakeTimeLeft * shakeSpeed * 2, shakeTimeLeft * shakeSpeed) - 0.5f) * shakeAmount.y * transform.up * Curve.Evaluate(1 - (shakeTimeLeft/shakeDuration));
+				nextFoV = (Mathf.PerlinNoise(shakeTimeLeft * shakeSpeed * 2, shakeTimeLeft * shakeSpeed * 2) - 0.5f) * shakeAmount.z * Curve.Evaluate(1 - (shakeTimeLeft/shakeDuration));
 
 				// Only the change since last frame is applied, so ResetCam can remove the whole
 				// offset by undoing lastPos and lastFoV.

@@ -28,9 +28,12 @@ namespace UnityEngine {
 
         const BindingFlags Any = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
 
-        internal static MethodInfo Method(Type type, string name) {
+        /// <summary>
+        /// The method of that name taking the given parameter types (none by default).
+        /// </summary>
+        internal static MethodInfo Method(Type type, string name, params Type[] parameters) {
             for (; type != null; type = type.BaseType) {
-                MethodInfo method = type.GetMethod(name, Any | BindingFlags.DeclaredOnly);
+                MethodInfo method = type.GetMethod(name, Any | BindingFlags.DeclaredOnly, null, parameters, null);
                 if (method != null) {
                     return method;
                 }
@@ -50,10 +53,13 @@ namespace UnityEngine {
             }
         }
 
-        internal static void Send(Component target, string message, params object[] args) {
-            MethodInfo method = Method(target.GetType(), message);
+        /// <summary>
+        /// A Unity message: no parameter, or for the trigger messages the other collider.
+        /// </summary>
+        internal static void Send(Component target, string message, Collider other = null) {
+            MethodInfo method = other == null ? Method(target.GetType(), message) : Method(target.GetType(), message, typeof(Collider));
             if (method != null) {
-                Call(method, target, args);
+                Call(method, target, other == null ? new object[0] : new object[] { other });
             }
         }
 
