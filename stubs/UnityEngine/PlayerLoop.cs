@@ -147,10 +147,7 @@ namespace UnityEngine {
         }
     }
 
-    public class YieldInstruction {
-    }
-
-    public sealed class WaitForSeconds : YieldInstruction {
+    public sealed class WaitForSeconds {
         internal readonly float seconds;
 
         public WaitForSeconds(float seconds) {
@@ -158,10 +155,10 @@ namespace UnityEngine {
         }
     }
 
-    public sealed class AsyncOperation : YieldInstruction {
+    public sealed class AsyncOperation {
     }
 
-    public sealed class Coroutine : YieldInstruction {
+    public sealed class Coroutine {
         internal readonly MonoBehaviour owner;
         readonly IEnumerator routine;
         int pausedFrame;
@@ -200,7 +197,7 @@ namespace UnityEngine {
 
         public static float time => (float)timeAsDouble;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : (float)deltaTimeAsDouble;
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime => 0.02f;
     }
 
     public static class Application {
