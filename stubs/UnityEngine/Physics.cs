@@ -56,25 +56,22 @@ namespace UnityEngine {
             foreach ((SphereCollider a, SphereCollider b) in now) {
                 if (!touching.Contains((a, b))) {
                     Tell(a, b, "OnTriggerEnter");
+                    Tell(b, a, "OnTriggerEnter");
                 }
             }
             foreach ((SphereCollider a, SphereCollider b) in touching) {
                 if (!now.Contains((a, b)) && colliders.Contains(a) && colliders.Contains(b)) {
                     Tell(a, b, "OnTriggerExit");
+                    Tell(b, a, "OnTriggerExit");
                 }
             }
             touching = now;
         }
 
-        static void Tell(Collider a, Collider b, string message) {
-            foreach (Component c in a.gameObject.components.ToArray()) {
+        static void Tell(Collider to, Collider other, string message) {
+            foreach (Component c in to.gameObject.components.ToArray()) {
                 if (c is MonoBehaviour) {
-                    PlayerLoop.Send(c, message, b);
-                }
-            }
-            foreach (Component c in b.gameObject.components.ToArray()) {
-                if (c is MonoBehaviour) {
-                    PlayerLoop.Send(c, message, a);
+                    PlayerLoop.Send(c, message, other);
                 }
             }
         }

@@ -107,7 +107,7 @@ namespace UnityEngine {
                 if (method == null) {
                     Debug.Log("Trying to Invoke method: " + due.target.GetType().Name + "." + due.methodName + " couldn't be called.");
                 }
-                else if (!due.target.destroyed) {
+                else {
                     Call(method, due.target);
                 }
             }
