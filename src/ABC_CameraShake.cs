@@ -43,7 +43,7 @@ public class ABC_CameraShake : MonoBehaviour {
 
 	void ResetCam() {
 
-		meTransform.Translate(DeltaMovement ? -lastPos : Vector3.zero);
+		meTransform.Translate(DeltaMovement ? -lastPos : Vector3.zero, Space.World);
 		meCamera.fieldOfView -= lastFoV;
 		lastPos = nextPos = Vector3.zero;
 		lastFoV = nextFoV = 0;
@@ -102,7 +102,7 @@ public class ABC_CameraShake : MonoBehaviour {
 				// Only the change since last frame is applied, so ResetCam can remove the whole
 				// offset by undoing lastPos and lastFoV.
 				meCamera.fieldOfView += nextFoV - lastFoV;
-				meCamera.transform.Translate(DeltaMovement ? nextPos - lastPos : nextPos);
+				meCamera.transform.Translate(DeltaMovement ? nextPos - lastPos : nextPos, Space.World);
 
 				lastPos = nextPos;
 				lastFoV = nextFoV;

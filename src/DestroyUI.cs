@@ -25,6 +25,7 @@ public class DestroyUI : MonoBehaviour
         {
             active = true;
             UI.SetActive(true);
+            CancelInvoke("HideMe");
             Invoke("HideMe", initialWaitTime);
         }
         else
@@ -44,6 +45,7 @@ public class DestroyUI : MonoBehaviour
             {
                 active = true;
                 UI.SetActive(true);
+                CancelInvoke("HideMe");
                 Invoke("HideMe", triggeredWaitTime);
             }
             else

@@ -156,6 +156,7 @@ public class InputFunctions : MonoBehaviour {
         rend.material.color = Random.ColorHSV(0f, 1f, 0.2f, 0.7f, 0.5f, 0.8f);
         // Unlike the loot zone, the egg has a solid collider and lasts 15 seconds.
         yield return new WaitForSeconds(15f);
+        Destroy(rend.material);
         Destroy(sphere);
     }
 

@@ -15,8 +15,9 @@ public class CameraShakeTests {
         bool moved = false;
         for (float end = Time.time + seconds; Time.time < end - 1e-4f;) {
             PlayerLoop.RunFrame();
-            moved |= camera.position != start;
-            Assert.Equal(start.z, camera.position.z, 5);
+            Vector3 offset = camera.position - start, forward = camera.rotation * new Vector3(0f, 0f, 1f);
+            moved |= offset != Vector3.zero;
+            Assert.Equal(0f, offset.x * forward.x + offset.y * forward.y + offset.z * forward.z, 5);
         }
         return moved;
     }
@@ -48,6 +49,23 @@ public class CameraShakeTests {
         Assert.True(Shook(shake.transform, start, 0.45f));
         PlayerLoop.RunFor(0.1f);
         Assert.Equal(start, shake.transform.position);
+    }
+
+    [Fact]
+    public void TurnedCameraShakesAlongItsOwnRightAndUpAndFadesOut() {
+        ABC_CameraShake shake = StartCamera();
+        Transform camera = shake.transform;
+        camera.rotation = Quaternion.Euler(0f, 90f, 0f);
+        Vector3 start = camera.position;
+        shake.ActivateCameraShake(2f, 10f, 20f);
+        Assert.True(Shook(camera, start, 1.8f));
+        float largest = 0f;
+        for (int frame = 0; frame < 10; frame++) {
+            PlayerLoop.RunFrame();
+            Vector3 offset = camera.position - start;
+            largest = System.Math.Max(largest, System.Math.Max(System.Math.Abs(offset.y), System.Math.Abs(offset.z)));
+        }
+        Assert.InRange(largest, 0f, 0.2f);
     }
 
     [Fact]

@@ -30,6 +30,21 @@ public class PanelTests {
     }
 
     [Fact]
+    public void ShowMeAgainRestartsTheHideTimer() {
+        Game.Start();
+        DestroyUI destroyUI = Game.Find<DestroyUI>("MushroomUI1/Hint");
+        destroyUI.ShowMe();
+        destroyUI.ShowMe();
+        destroyUI.ShowMe();
+        PlayerLoop.RunFor(5f);
+        destroyUI.ShowMe();
+        PlayerLoop.RunFor(9.9f);
+        Assert.True(destroyUI.UI.activeSelf);
+        PlayerLoop.RunFor(0.1f);
+        Assert.False(destroyUI.UI.activeSelf);
+    }
+
+    [Fact]
     public void ShowMeDoesNothingWhileRedundantPanelShows() {
         Game.Start();
         PlayerLoop.RunFor(31f);

@@ -31,6 +31,8 @@ namespace UnityEngine {
 
     public enum PrimitiveType { Sphere }
 
+    public enum Space { World, Self }
+
     public class GameObject : Object {
         internal static readonly List<GameObject> all = new List<GameObject>();
         internal readonly List<Component> components = new List<Component>();
@@ -181,6 +183,10 @@ namespace UnityEngine {
             PlayerLoop.invokes.Add(new PlayerLoop.Invocation(this, methodName, Time.timeAsDouble + time));
         }
 
+        public void CancelInvoke(string methodName) {
+            PlayerLoop.invokes.RemoveAll(i => ReferenceEquals(i.target, this) && i.methodName == methodName);
+        }
+
         public Coroutine StartCoroutine(IEnumerator routine) {
             Coroutine coroutine = new Coroutine(this, routine);
             coroutine.Step();
@@ -213,10 +219,10 @@ namespace UnityEngine {
         }
 
         /// <summary>
-        /// Moves the object in its own space.
+        /// Moves the object in its own space, or along the world's axes.
         /// </summary>
-        public void Translate(Vector3 translation) {
-            position += rotation * translation;
+        public void Translate(Vector3 translation, Space relativeTo = Space.Self) {
+            position += relativeTo == Space.World ? translation : rotation * translation;
         }
     }
 

@@ -126,6 +126,9 @@ namespace UnityEngine {
                     c.destroyed = true;
                     c.gameObject.components.Remove(c);
                 }
+                else {
+                    obj.destroyed = true;
+                }
             }
             destroyQueue.Clear();
         }
