@@ -647,6 +647,9 @@ public partial class ABC_Ability
         // Detached so the graphic stays at the given position instead of following a parent.
         returnObj.transform.parent = null;
         returnObj.transform.position = Position;
+        // A rotation left at its default (all zero) keeps the graphic's own.
+        if (!Rotation.Equals(new Quaternion()))
+            returnObj.transform.rotation = Rotation;
         returnObj.SetActive(true);
 
         if (disableDelay != -1f)

@@ -29,8 +29,8 @@ public partial class ABC_Ability
         //find the amount of ability objects that should be made
         float iterations = CreateOne ? 1 : (this.duration + 4);
         // Limiting active objects overrides the duration-based count: maxActiveAtOnce 3 gives 4
-        // objects, one spare beyond the limit.
-        if (this.limitActiveAtOnce) iterations = this.maxActiveAtOnce + 1;
+        // objects, one spare beyond the limit. A single requested object stays one.
+        if (this.limitActiveAtOnce && !CreateOne) iterations = this.maxActiveAtOnce + 1;
         //set the amount of objects based on the abilities duration
         for (int i = 0; i < iterations; i++)
         {

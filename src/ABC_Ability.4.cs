@@ -180,7 +180,7 @@ public partial class ABC_Ability
                 // skipped until that clip is at least 90 percent through. This stops the animation
                 // from restarting on every frame the key is held. The check only applies when the
                 // interval adjustment is below zero.
-                if (onKeyDown && tempAbilityActivationIntervalAdjustment < 0 && AnimationRunner.IsAnimationRunning(clip))
+                if (onKeyDown && tempAbilityActivationIntervalAdjustment < 0 && AnimationRunner != null && AnimationRunner.IsAnimationRunning(clip))
                     if (AnimationRunner.GetCurrentAnimationProgress() < 90)
                         return;
                 
@@ -653,9 +653,9 @@ public partial class ABC_Ability
         }
 
         // By operator precedence, the OnOff half does not check scrollAbility. The main key is
-        // read here for player one by default.
-        if (!scrollAbility && abilityToggle == AbilityToggle.Hold && !ButtonPressed(AbilityButtonPressState.AbilityTrigger, AbillityButtonPressType.Hold) ||
-                abilityToggle == AbilityToggle.OnOff && ButtonPressed(AbilityButtonPressState.AbilityTrigger))
+        // read for the originator's own player.
+        if (!scrollAbility && abilityToggle == AbilityToggle.Hold && !ButtonPressed(AbilityButtonPressState.AbilityTrigger, AbillityButtonPressType.Hold, Originator.GetABCControllerObject().GetComponent<ABC_Controller>().playerNumber) ||
+                abilityToggle == AbilityToggle.OnOff && ButtonPressed(AbilityButtonPressState.AbilityTrigger, AbillityButtonPressType.Press, Originator.GetABCControllerObject().GetComponent<ABC_Controller>().playerNumber))
         {
             return true;
         }
@@ -872,9 +872,8 @@ public partial class ABC_Ability
 
         if (startingPosition == StartingPosition.OnWorld && Originator.worldTargetObj == null && !abilityBeforeTarget)
         {
-            // This or-chain of not-equals is true for every travel type, so a missing world target
-            // always fails here.
-            if (travelType != TravelType.SelectedTarget || travelType != TravelType.Self || travelType != TravelType.MouseTarget || travelType != TravelType.Mouse2D)
+            // Selected-target, self and mouse travel need no world target.
+            if (travelType != TravelType.SelectedTarget && travelType != TravelType.Self && travelType != TravelType.MouseTarget && travelType != TravelType.Mouse2D)
             {
                 Originator.AddToDiagnosticLog("Need to pick a world location to activate " + name);
                 if (Originator.LogInformationAbout(LoggingType.AbilityActivationError))

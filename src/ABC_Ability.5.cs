@@ -42,13 +42,12 @@ public partial class ABC_Ability
             if (abilityType == AbilityType.Melee)
                 if (target != null)
                 {
-                    // With a miss offset the originator turns toward the position minus the
-                    // target, which differs from the straight turn used when the ability cannot
-                    // miss.
+                    // With a miss offset the originator turns toward the target's position plus
+                    // the offset; an ability that cannot miss turns straight to the target.
                     if (GetMissChancePositionOffset(Originator) == Vector3.zero)
                         Originator.TurnTo(target);
                     else
-                        Originator.TurnTo(Originator.transform.position - target.transform.position);
+                        Originator.TurnTo(target.transform.position + GetMissChancePositionOffset(Originator));
                 }
         }
 
@@ -330,10 +329,15 @@ public partial class ABC_Ability
                         break;
                 }
 
-                // The starting position setting overrides the travel type's position; with
-                // StartingPosition.Target this reads target without a null check.
+                // The starting position setting overrides the travel type's position; starting at
+                // the target needs a live target too.
                 if (startingPosition == StartingPosition.Target)
+                {
+                    if (!target)
+                        return false;
+
                     startingPositionForRange = target.transform.position;
+                }
                 else if (startingPosition == StartingPosition.OnWorld)
                     startingPositionForRange = worldTargetPosition;
 
@@ -937,9 +941,10 @@ public partial class ABC_Ability
             // below.
             colRevert.enabled = false;
             colRevert.enabled = true;
-            // This runs after the stored trigger state was restored above, so the collider always
-            // ends up as a non-trigger regardless of what it was before conversion.
-            colRevert.isTrigger = false;
+            // Without a stored trigger state to restore above, the collider ends up as a
+            // non-trigger.
+            if (!abcEntity.HasABCStateManager())
+                colRevert.isTrigger = false;
 
             if (Terrain.activeTerrain != null)
             {

@@ -12,6 +12,9 @@ using UnityEngine.Animations;
 
 [System.Serializable]
 public partial class ABC_Ability {
+    // The running gravity defiance, kept so that a new one can stop it.
+    IEnumerator defyGravityCoroutine;
+
     IEnumerator StartInitiating(ABC_IEntity Originator)
     {
         if(AbilityActivationInterrupted())
@@ -84,10 +87,10 @@ public partial class ABC_Ability {
 
             if (defyGravityInitiating && defyGravityInitiatingDuration > 0)
             {
-                // Any running gravity defiance is stopped by name before a new one is started.
-                // Only coroutines started with the string overload can be stopped this way.
-                ABC_Utilities.mbSurrogate.StopCoroutine("DefyOriginatorGravity");
-                ABC_Utilities.mbSurrogate.StartCoroutine(DefyOriginatorGravity(Originator, ModifyTimeByInitiatingAdjustments(Originator, defyGravityInitiatingDuration), defyGravityInitiatingRaiseEvent));
+                // Any running gravity defiance is stopped before a new one is started.
+                if (defyGravityCoroutine != null)
+                    ABC_Utilities.mbSurrogate.StopCoroutine(defyGravityCoroutine);
+                ABC_Utilities.mbSurrogate.StartCoroutine(defyGravityCoroutine = DefyOriginatorGravity(Originator, ModifyTimeByInitiatingAdjustments(Originator, defyGravityInitiatingDuration), defyGravityInitiatingRaiseEvent));
             }
 
             if (moveSelfWhenInitiating)
@@ -328,7 +331,7 @@ public partial class ABC_Ability {
         {
             // The wait ends on interruption, on a press in press mode, or on release of the held
             // key in hold mode.
-            if(AbilityActivationInterrupted() || (onKeyPress && ButtonPressed(AbilityButtonPressState.WaitBeforeInitiating, AbillityButtonPressType.Press)) || (onKeyDown && !ButtonPressed(AbilityButtonPressState.WaitBeforeInitiating, AbillityButtonPressType.Hold)))
+            if(AbilityActivationInterrupted() || (onKeyPress && ButtonPressed(AbilityButtonPressState.WaitBeforeInitiating, AbillityButtonPressType.Press, Originator.GetABCControllerObject().GetComponent<ABC_Controller>().playerNumber)) || (onKeyDown && !ButtonPressed(AbilityButtonPressState.WaitBeforeInitiating, AbillityButtonPressType.Hold, Originator.GetABCControllerObject().GetComponent<ABC_Controller>().playerNumber)))
             {
                 if(waitForKeyAllowChangeOfTarget)
                 {
@@ -339,8 +342,7 @@ public partial class ABC_Ability {
                 }
 
                 // When a target is required and none has been chosen, the loop keeps waiting for a
-                // new target. No frame is yielded on this path, so the key condition is checked
-                // again immediately.
+                // new target, a frame at a time.
                 if (target != null || ((travelType != TravelType.SelectedTarget && startingPosition != StartingPosition.Target) || AbilityActivationInterrupted()))
                 {
                     waitingOnKeyForInitiating = false;
@@ -351,6 +353,7 @@ public partial class ABC_Ability {
                     {
                         Originator.AddToAbilityLog("Please select new target");
                     }
+                    yield return null;
                 }
             }
             else

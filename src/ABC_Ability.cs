@@ -281,7 +281,7 @@ public partial class ABC_Ability
 
             this.abilityEnabled = true;
             if ( Originator != null && this.scrollAbility )
-                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityDeactivation, true );
+                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityActivation, true );
 
             if ( this.enableDuration == 0 )
                 yield break;
@@ -315,50 +315,50 @@ public partial class ABC_Ability
         {
             // main ability object
             foreach ( GameObject preparingAesthetic in this.abilityPool )
-                DestroyObject( preparingAesthetic );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( preparingAesthetic ) );
             // Each pool is emptied only after its objects have been destroyed, so no destroyed
             // object is left in a list.
             this.abilityPool.Clear();
 
             // initiating
             foreach ( GameObject preparingAesthetic in this.initiatingPool )
-                DestroyObject( preparingAesthetic );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( preparingAesthetic ) );
             this.initiatingPool.Clear();
 
             // scroll activate
             foreach ( GameObject scrollActivateAesthetic in this.scrollActivatePool )
-                DestroyObject( scrollActivateAesthetic );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( scrollActivateAesthetic ) );
             this.scrollActivatePool.Clear();
 
             // reloading
             foreach ( GameObject reloadAbilityAesthetic in this.reloadAbilityPool )
-                DestroyObject( reloadAbilityAesthetic );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( reloadAbilityAesthetic ) );
             this.reloadAbilityPool.Clear();
 
             // preparing
             foreach ( GameObject preparingAesthetic in this.preparingPool )
-                DestroyObject( preparingAesthetic );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( preparingAesthetic ) );
             this.preparingPool.Clear();
 
             // projectile  to start
             foreach ( GameObject projectileToStart in this.projectileToStartPool )
-                DestroyObject( projectileToStart );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( projectileToStart ) );
             this.projectileToStartPool.Clear();
 
             // ability end
             foreach ( GameObject abilityEndObject in this.abEndPool )
-                DestroyObject( abilityEndObject );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( abilityEndObject ) );
             this.abEndPool.Clear();
 
             // spawned objects
             foreach ( GameObject spawnedObject in this.spawnPool )
-                DestroyObject( spawnedObject );
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( spawnedObject ) );
             this.spawnPool.Clear();
 
             // effects (person effect, accumulative, environment effect)
             foreach ( Effect effect in this.effects )
                 foreach ( GameObject effectPooled in effect.effectPool )
-                    DestroyObject( effectPooled );
+                    ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( effectPooled ) );
 
             // clear object storage keeping in mind global effects
             foreach ( Effect effect in this.effects )
