@@ -118,6 +118,11 @@ public partial class ABC_Controller : MonoBehaviour
     {
         ABC_Ability ability = FindAbility(AbilityID);
 
+        if (ability == null)
+        {
+            return -1;
+        }
+
         List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && a.keyInputType == ability.keyInputType).ToList();
 
         for (int i = abilities.IndexOf(ability) + 1; i < abilities.Count(); i++)
@@ -153,6 +158,11 @@ public partial class ABC_Controller : MonoBehaviour
     {
         ABC_Ability ability = FindAbility(AbilityName);
 
+        if (ability == null)
+        {
+            return -1;
+        }
+
         List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && a.keyInputType == ability.keyInputType).ToList();
 
         for (int i = abilities.IndexOf(ability) + 1; i < abilities.Count(); i++)
@@ -182,7 +192,13 @@ public partial class ABC_Controller : MonoBehaviour
     public bool IsAbilityLastInComboChain(int AbilityID)
     {
         ABC_Ability ability = FindAbility(AbilityID);
-        List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && ((a.keyInputType == InputType.Key && ability.keyInputType == InputType.Key && a.key == ability.key) || (a.keyInputType == InputType.Button && a.keyButton == ability.keyButton && a.keyButton == ability.keyButton))).ToList();
+
+        if (ability == null)
+        {
+            return true;
+        }
+
+        List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && ((a.keyInputType == InputType.Key && ability.keyInputType == InputType.Key && a.key == ability.key) || (a.keyInputType == InputType.Button && ability.keyInputType == InputType.Button && a.keyButton == ability.keyButton))).ToList();
         int abilityIndex = abilities.IndexOf(ability);
 
         if (abilityIndex == -1 || abilityIndex == abilities.Count - 1)
@@ -196,7 +212,13 @@ public partial class ABC_Controller : MonoBehaviour
     public bool IsAbilityLastInComboChain(string AbilityName)
     {
         ABC_Ability ability = FindAbility(AbilityName);
-        List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && ((a.keyInputType == InputType.Key && ability.keyInputType == InputType.Key && a.key == ability.key) || (a.keyInputType == InputType.Button && a.keyButton == ability.keyButton && a.keyButton == ability.keyButton))).ToList();
+
+        if (ability == null)
+        {
+            return true;
+        }
+
+        List<ABC_Ability> abilities = CurrentAbilities.Where(a => a.abilityEnabled == true && a.abilityCombo == true && ((a.keyInputType == InputType.Key && ability.keyInputType == InputType.Key && a.key == ability.key) || (a.keyInputType == InputType.Button && ability.keyInputType == InputType.Button && a.keyButton == ability.keyButton))).ToList();
         int abilityIndex = abilities.IndexOf(ability);
 
         if (abilityIndex == -1 || abilityIndex == abilities.Count - 1)
@@ -991,7 +1013,8 @@ public partial class ABC_Controller : MonoBehaviour
             startWeapon = CurrentWeapons.FindIndex(w => w == CurrentEquippedWeapon) + 1;
         }
 
-        for (int i = startWeapon; i <= CurrentWeapons.Count; i++)
+        // One pass round the list at most; with no weapon to cycle to, nothing changes.
+        for (int i = startWeapon, tried = 0; tried < CurrentWeapons.Count; i++, tried++)
         {
             if (i >= CurrentWeapons.Count())
             {
@@ -1003,6 +1026,11 @@ public partial class ABC_Controller : MonoBehaviour
                 weaponToEnable = CurrentWeapons[i];
                 break;
             }
+        }
+
+        if (weaponToEnable == null)
+        {
+            yield break;
         }
 
         if (inIdleMode == false)
@@ -1035,7 +1063,8 @@ public partial class ABC_Controller : MonoBehaviour
             startWeapon = CurrentWeapons.FindIndex(w => w == CurrentEquippedWeapon) - 1;
         }
 
-        for (int i = startWeapon; i >= -1; i--)
+        // One pass round the list at most; with no weapon to cycle to, nothing changes.
+        for (int i = startWeapon, tried = 0; tried < CurrentWeapons.Count; i--, tried++)
         {
             if (i < 0)
             {
@@ -1047,6 +1076,11 @@ public partial class ABC_Controller : MonoBehaviour
                 weaponToEnable = CurrentWeapons[i];
                 break;
             }
+        }
+
+        if (weaponToEnable == null)
+        {
+            yield break;
         }
 
         if (inIdleMode == false)

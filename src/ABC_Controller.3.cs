@@ -30,9 +30,9 @@ public partial class ABC_Controller : MonoBehaviour
                                                      ((other.keyInputType == InputType.Key && other.key == a.key) || 
                                                        other.keyInputType == InputType.Button && other.keyButton == a.keyButton)).ToList();
 
-                // With two or more candidates, `a` always has someone to swap with. A single
-                // candidate is treated as nothing to shuffle.
-                if(entries.Count >= 2)
+                // The candidates leave out `a` itself, so a single one is already someone to swap
+                // with.
+                if(entries.Count >= 1)
                 {
                     ABC_Ability swapAbility = entries[UnityEngine.Random.Range(0, entries.Count)];
                     // The indices are looked up again rather than reusing i, because an earlier
@@ -822,11 +822,14 @@ public partial class ABC_Controller : MonoBehaviour
 
         // The loop only ends when it gets back to the starting index or a target is set. If no
         // candidate qualifies, newIndex wraps around the list and comes back to currentIndex, so
-        // it stops after one full lap.
+        // it stops after one full lap; from a target not in the list, next stops at the list's
+        // end.
         while(newIndex != currentIndex)
         {
             if(newIndex >= CurrentTabTargets.Count() && pressed == 1)
             {
+                if (currentIndex == -1)
+                    break;
                 newIndex = 0;
             }
             else if(newIndex <= -1 && pressed == 2)

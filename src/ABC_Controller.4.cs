@@ -60,7 +60,7 @@ public partial class ABC_Controller
                         {
                             if (crossHairOverrideAnimationRunnerOnEntity)
                                 StartAnimationRunner(ControllerAnimationState.CrossHairOverride, meEntity.animationRunner);
-                            if (crossHairOverrideAnimationRunnerOnScrollGraphic)
+                            if (crossHairOverrideAnimationRunnerOnScrollGraphic && meEntity.currentScrollAbility != null)
                                 StartAnimationRunner(ControllerAnimationState.CrossHairOverride, meEntity.currentScrollAbility.GetCurrentScrollAbilityAnimationRunner());
                             if (crossHairOverrideAnimationRunnerOnWeapon)
                                 meEntity.GetCurrentEquippedWeaponAnimationRunners().ForEach((ar) => StartAnimationRunner(ControllerAnimationState.CrossHairOverride, ar));
@@ -71,7 +71,7 @@ public partial class ABC_Controller
                         {
                             if (crossHairOverrideAnimateOnEntity)
                                 StartAnimation(ControllerAnimationState.CrossHairOverride, Ani);
-                            if (crossHairOverrideAnimateOnScrollGraphic)
+                            if (crossHairOverrideAnimateOnScrollGraphic && meEntity.currentScrollAbility != null)
                                 StartAnimation(ControllerAnimationState.CrossHairOverride, meEntity.currentScrollAbility.GetCurrentScrollAbilityAnimator());
                             if (crossHairOverrideAnimateOnWeapon)
                                 meEntity.GetCurrentEquippedWeaponAnimators().ForEach((a) => StartAnimation(ControllerAnimationState.CrossHairOverride, a));
@@ -97,7 +97,7 @@ public partial class ABC_Controller
                     PoolObject(CrossHairOverrideGraphic, 0);
 
                 //stop all animations
-                if (prioritiseCurrentWeaponCrosshairAnimation && CurrentEquippedWeapon != null)
+                if (prioritiseCurrentWeaponCrosshairAnimation && CurrentEquippedWeapon != null && CurrentEquippedWeapon.useWeaponCrosshairOverrideAnimations)
                     CurrentEquippedWeapon.ToggleCrosshairOverrideAnimation(meEntity, false);
                 else
                 {
@@ -106,7 +106,7 @@ public partial class ABC_Controller
                         //stop animation runner logic
                         if (crossHairOverrideAnimationRunnerOnEntity)
                             EndAnimationRunner(ControllerAnimationState.CrossHairOverride, meEntity.animationRunner);
-                        if (crossHairOverrideAnimationRunnerOnScrollGraphic)
+                        if (crossHairOverrideAnimationRunnerOnScrollGraphic && meEntity.currentScrollAbility != null)
                             EndAnimationRunner(ControllerAnimationState.CrossHairOverride, meEntity.currentScrollAbility.GetCurrentScrollAbilityAnimationRunner());
                         if (crossHairOverrideAnimationRunnerOnWeapon)
                             meEntity.GetCurrentEquippedWeaponAnimationRunners().ForEach((ar) => EndAnimationRunner(ControllerAnimationState.CrossHairOverride, ar));
@@ -117,7 +117,6 @@ public partial class ABC_Controller
                         if (crossHairOverrideAnimateOnEntity)
                             EndAnimation(ControllerAnimationState.CrossHairOverride, Ani);
                         // Null checks protect this stop path when the scroll or weapon has gone.
-                        // The start path above has no such checks.
                         if (crossHairOverrideAnimateOnScrollGraphic && meEntity.currentScrollAbility != null)
                             EndAnimation(ControllerAnimationState.CrossHairOverride, meEntity.currentScrollAbility.GetCurrentScrollAbilityAnimator());
                         if (crossHairOverrideAnimateOnWeapon && meEntity.currentEquippedWeapon != null)
@@ -601,9 +600,9 @@ public partial class ABC_Controller
             )
             s += 5f;
 
-        // remainingDistance can read 0 before a path has been computed, so a freshly set
-        // destination may count as reached at once.
-        if ((meNavAgent.remainingDistance <= s))
+        // remainingDistance can read 0 before a path has been computed, so a destination whose
+        // path is still pending does not count as reached.
+        if (!meNavAgent.pathPending && (meNavAgent.remainingDistance <= s))
         {
             //if movement destination has been reached
             if (!meNavAgent.hasPath || !stopDistanceCheckVelocity || (stopDistanceCheckVelocity && meNavAgent.velocity.sqrMagnitude == 0f))

@@ -190,8 +190,8 @@ public partial class ABC_Controller : MonoBehaviour
         }
 
         // These defaults stay in use when the tag or object lookup finds nothing. In that case the
-        // graphic is parented to the Originator.
-        Vector3 startingPos = Originator.transform.position;
+        // graphic is parented to the Originator and placed as for Self.
+        Vector3 startingPos = Vector3.zero + positionOffset;
         GameObject parent = Originator.gameObject;
 
         switch (startingPosition)
@@ -335,7 +335,7 @@ public partial class ABC_Controller : MonoBehaviour
           // A clip pushed past its size hands the surplus back to the reserve and is capped at the
           // size. For example, with a clip size of 10 and a clip count of 13, 3 goes back to
           // weaponAmmoCount and the clip is set to 10.
-          weaponAmmoCount += currentWeaponAmmoClipCount % weaponClipSize;
+          weaponAmmoCount += currentWeaponAmmoClipCount - weaponClipSize;
           currentWeaponAmmoClipCount = weaponClipSize;
         }
 

@@ -522,6 +522,11 @@ public partial class ABC_Controller
                 }
                 activeEnableAbilitiesGraphic = GraphicObj;
             }
+            // Without a graphic to show (none configured) there is nothing to place.
+            if (GraphicObj == null)
+            {
+                yield break;
+            }
             //Start Timer until ability Graphic should appear in the world
             if (Delay > 0)
             {
@@ -773,16 +778,15 @@ public partial class ABC_Controller
                 {
                     EndAnimationRunner(AbilityGroupAnimationState.AbilityGroupEnable, Originator.animationRunner, abilityGroupEnableAnimationRunnerClipDuration);
                 }
-                // With an animator duration of 0, the method returns here, and the weapon setup
-                // below does not run on this path.
-                if (abilityGroupEnableAnimatorDuration == 0)
+                // With an animator duration of 0 the animation is left to run on and the weapon
+                // setup below follows at once.
+                if (abilityGroupEnableAnimatorDuration != 0)
                 {
-                    yield break;
+                    // With aesthetics on, the weapon setup below also waits for this animator
+                    // duration.
+                    yield return new WaitForSeconds(abilityGroupEnableAnimatorDuration);
+                    EndAnimation(AbilityGroupAnimationState.AbilityGroupEnable, Originator.animator);
                 }
-                // With aesthetics on, the weapon setup below also waits for this animator
-                // duration.
-                yield return new WaitForSeconds(abilityGroupEnableAnimatorDuration);
-                EndAnimation(AbilityGroupAnimationState.AbilityGroupEnable, Originator.animator);
             }
             if (equipWeaponOnEnable && equipWeaponOnEnableID > -1)
             {

@@ -87,9 +87,9 @@ public partial class ABC_Controller : MonoBehaviour {
             }
 
             //Equip weapon when group is disabled
-            if (equipWeaponOnEnable && equipWeaponOnEnableID > -1)
+            if (equipWeaponOnDisable && equipWeaponOnDisableID > -1)
             {
-                Originator.SetupWeaponsAndScrollAbilities(equipWeaponOnEnableID, equipWeaponOnEnableQuickToggle);
+                Originator.SetupWeaponsAndScrollAbilities(equipWeaponOnDisableID, equipWeaponOnDisableQuickToggle);
             }
             else
             {

@@ -847,8 +847,8 @@ public partial class ABC_Controller : MonoBehaviour
 			// At 10 entries the entry at index 9 is dropped to make room before inserting.
 			abilityRecorder.RemoveAt(9);
 		}
-		// recordCounter cycles 1..9 then 0, and gives the insert position. For example, after a
-		// value of 9 the next insert goes to index 0.
+		// recordCounter cycles 1..9 then 0, and gives the insert position, at most the end of the
+		// list. For example, after a value of 9 the next insert goes to index 0.
 		if (recordCounter == 9)
 		{
 			recordCounter = 0;
@@ -857,7 +857,7 @@ public partial class ABC_Controller : MonoBehaviour
 		{
 			recordCounter++;
 		}
-		abilityRecorder.Insert(recordCounter, new AbilityRecorder(Text, abilityRecorderOrder));
+		abilityRecorder.Insert(Mathf.Min(recordCounter, abilityRecorder.Count), new AbilityRecorder(Text, abilityRecorderOrder));
 		abilityRecorderOrder++;
 		yield return new WaitForSeconds(tempWait);
 		// Expiry removes index 0, not necessarily the entry this call inserted, so entries leave

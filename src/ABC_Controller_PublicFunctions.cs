@@ -1070,9 +1070,7 @@ public partial class ABC_Controller : MonoBehaviour
                 break;
 
             case ControllerButtonPressState.AutoTarget:
-                // AutoTarget reads the soft target confirm input type, while using its own key and
-                // button.
-                inputType = softTargetConfirmInputType;
+                inputType = autoTargetInputType;
                 keyCode = autoTargetKey;
                 buttonCode = autoTargetButton;
                 break;
