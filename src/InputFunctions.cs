@@ -14,7 +14,7 @@ public class InputFunctions : MonoBehaviour {
     bool triggerDown;
     float triggerFloat;
     Color colorChange;
-    int number;
+    int screenshotNumber;
 
 
 
@@ -134,12 +134,11 @@ public class InputFunctions : MonoBehaviour {
 
     public void TakeScreenshot() {
         // Files run Screenshot1.png, Screenshot2.png and so on, per component instance.
-        number++;
-        string namer;
-        namer = "Screenshot" + number;
+        screenshotNumber++;
+        string screenshotName = "Screenshot" + screenshotNumber;
         // A supersize of 2 captures at twice the screen resolution.
-        ScreenCapture.CaptureScreenshot(namer + ".png", 2);
-        Debug.Log("Printed" + namer);
+        ScreenCapture.CaptureScreenshot(screenshotName + ".png", 2);
+        Debug.Log("Printed" + screenshotName);
 
     }
 

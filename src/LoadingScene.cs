@@ -20,9 +20,9 @@ public class LoadingScene : MonoBehaviour
 
     IEnumerator LoadSceneAsync (int sceneId)
     {
-        // Starts loading build index 1 in the background; the coroutine ends after one frame
-        // without waiting for completion.
-        AsyncOperation operation = SceneManager.LoadSceneAsync(1);
+        // Starts loading the scene in the background; the coroutine ends after one frame without
+        // waiting for completion.
+        SceneManager.LoadSceneAsync(sceneId);
         yield return null;
     }
 
