@@ -476,8 +476,8 @@ public partial class ABC_Controller : MonoBehaviour
 		// told apart in the scene.
 		if (selectedTargetIndicator.GameObject != null)
 		{
-			targetIndicator = (GameObject)Instantiate(selectedTargetIndicator.GameObject);
-			targetIndicator.name = meTransform.name.ToString() + "_ABC_TargetIndicator";
+			targetIndicator = Instantiate(selectedTargetIndicator.GameObject);
+			targetIndicator.name = meTransform.name + "_ABC_TargetIndicator";
 			if (targetIndicatorFreezeRotation)
 			{
 				targetIndicator.AddComponent<ABC_FreezeRotation>();
@@ -486,8 +486,8 @@ public partial class ABC_Controller : MonoBehaviour
 		}
 		if (softTargetIndicator.GameObject != null)
 		{
-			targetIndicatorSoft = (GameObject)Instantiate(softTargetIndicator.GameObject);
-			targetIndicatorSoft.name = meTransform.name.ToString() + "_ABC_SoftTargetIndicator";
+			targetIndicatorSoft = Instantiate(softTargetIndicator.GameObject);
+			targetIndicatorSoft.name = meTransform.name + "_ABC_SoftTargetIndicator";
 			if (softTargetIndicatorFreezeRotation)
 			{
 				targetIndicatorSoft.AddComponent<ABC_FreezeRotation>();
@@ -497,42 +497,42 @@ public partial class ABC_Controller : MonoBehaviour
 
 		// These indicator prefabs are loaded from Resources by fixed path. If one is absent it is
 		// skipped without an error.
-		GameObject gameObject = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityWorldTargetIndicator");
-		if (gameObject != null)
+		GameObject indicatorPrefab = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityWorldTargetIndicator");
+		if (indicatorPrefab != null)
 		{
-			abilityWorldTargetIndicatorObj = (GameObject)Instantiate(gameObject);
-			abilityWorldTargetIndicatorObj.name = name.ToString() + "_ABC_WorldTargetIndicator";
+			abilityWorldTargetIndicatorObj = Instantiate(indicatorPrefab);
+			abilityWorldTargetIndicatorObj.name = name + "_ABC_WorldTargetIndicator";
 			ABC_Utilities.PoolObject(abilityWorldTargetIndicatorObj);
 		}
 
-		gameObject = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityRangeIndicator");
-		if (gameObject != null)
+		indicatorPrefab = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityRangeIndicator");
+		if (indicatorPrefab != null)
 		{
-			abilityRangeIndicatorObj = (GameObject)Instantiate(gameObject);
-			abilityRangeIndicatorObj.name = name.ToString() + "_ABC_AbilityRangeIndicator";
+			abilityRangeIndicatorObj = Instantiate(indicatorPrefab);
+			abilityRangeIndicatorObj.name = name + "_ABC_AbilityRangeIndicator";
 			ABC_Utilities.PoolObject(abilityRangeIndicatorObj);
 		}
 
-		gameObject = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityMouseTargetIndicator");
-		if (gameObject != null)
+		indicatorPrefab = (GameObject)Resources.Load("ABC-TargetIndicator/ABC_AbilityMouseTargetIndicator");
+		if (indicatorPrefab != null)
 		{
-			abilityMouseTargetIndicatorObj = (GameObject)Instantiate(gameObject);
-			abilityMouseTargetIndicatorObj.name = name.ToString() + "_ABC_AbilityMouseTargetIndicator";
+			abilityMouseTargetIndicatorObj = Instantiate(indicatorPrefab);
+			abilityMouseTargetIndicatorObj.name = name + "_ABC_AbilityMouseTargetIndicator";
 			ABC_Utilities.PoolObject(abilityMouseTargetIndicatorObj);
 		}
 		// The crosshair graphic is created only when all three settings are present. The optional
 		// object is parented under it so both are pooled as one.
 		if (showCrossHairOnKey && useCrossHairOverrideAesthetics && crossHairOverrideParticle.GameObject != null)
 		{
-			CrossHairOverrideGraphic = (GameObject)Instantiate(crossHairOverrideParticle.GameObject);
+			CrossHairOverrideGraphic = Instantiate(crossHairOverrideParticle.GameObject);
 			CrossHairOverrideGraphic.name = crossHairOverrideParticle.GameObject.name;
 			if (crossHairOverrideObject.GameObject != null)
 			{
-				GameObject gameObject2 = (GameObject)Instantiate(crossHairOverrideObject.GameObject);
-				gameObject2.name = crossHairOverrideObject.GameObject.name;
-				gameObject2.transform.position = CrossHairOverrideGraphic.transform.position;
-				gameObject2.transform.rotation = CrossHairOverrideGraphic.transform.rotation;
-				gameObject2.transform.parent = CrossHairOverrideGraphic.transform;
+				GameObject crossHairObject = Instantiate(crossHairOverrideObject.GameObject);
+				crossHairObject.name = crossHairOverrideObject.GameObject.name;
+				crossHairObject.transform.position = CrossHairOverrideGraphic.transform.position;
+				crossHairObject.transform.rotation = CrossHairOverrideGraphic.transform.rotation;
+				crossHairObject.transform.parent = CrossHairOverrideGraphic.transform;
 			}
 			ABC_Utilities.PoolObject(CrossHairOverrideGraphic);
 		}
@@ -728,7 +728,7 @@ public partial class ABC_Controller : MonoBehaviour
 	{
 		// Returns early when a destination is already set, navigation is off or blocked, an
 		// ability is activating, or the other entity lacks a destination tag.
-		if (currentNavAIDestination != null || !navAIEnabled || blockNavAI || blockNavAI || IsActivatingAbility() || !ABC_Utilities.ObjectHasTag(EntityToBeAwareOf.gameObject, ABC_Utilities.ConvertTags(meEntity, destinationTags)))
+		if (currentNavAIDestination != null || !navAIEnabled || blockNavAI || IsActivatingAbility() || !ABC_Utilities.ObjectHasTag(EntityToBeAwareOf.gameObject, ABC_Utilities.ConvertTags(meEntity, destinationTags)))
 		{
 			return;
 		}
@@ -1012,10 +1012,10 @@ public partial class ABC_Controller : MonoBehaviour
 		{
 			return (from ability in CurrentAbilities
                     where ability.abilityEnabled
-					select ability.name).ToList<string>();
+					select ability.name).ToList();
 		}
 		return (from ability in CurrentAbilities
-				select ability.name).ToList<string>();
+				select ability.name).ToList();
 	}
 	#endregion
 }

@@ -190,7 +190,7 @@ public partial class ABC_Controller
         /// </summary>
         GameObject CreateAbilityGroupEnableObjects(bool CreateOne = false)
         {
-            GameObject A = null;
+            GameObject newObj = null;
             if (useAbilityGroupEnableAesthetics && abilityGroupEnableGraphic.GameObject != null)
             {
                 // Without CreateOne, the pool size follows the effect duration plus three. The
@@ -199,27 +199,27 @@ public partial class ABC_Controller
                 float iterations = CreateOne ? 1 : abilityGroupEnableAestheticDuration + 3;
                 for (int i = 0; i < iterations; i++)
                 {
-                    A = GameObject.Instantiate(abilityGroupEnableGraphic.GameObject);
-                    A.name = abilityGroupEnableGraphic.GameObject.name;
+                    newObj = GameObject.Instantiate(abilityGroupEnableGraphic.GameObject);
+                    newObj.name = abilityGroupEnableGraphic.GameObject.name;
                     if (abilityGroupEnableSubGraphic.GameObject != null)
                     {
                         GameObject SubGraphic = GameObject.Instantiate(abilityGroupEnableSubGraphic.GameObject);
                         SubGraphic.name = abilityGroupEnableSubGraphic.GameObject.name;
                         // The sub graphic copies the main graphic's position and rotation before
                         // it is parented, so it sits at the parent's origin.
-                        SubGraphic.transform.position = A.transform.position;
-                        SubGraphic.transform.rotation = A.transform.rotation;
-                        SubGraphic.transform.parent = A.transform;
+                        SubGraphic.transform.position = newObj.transform.position;
+                        SubGraphic.transform.rotation = newObj.transform.rotation;
+                        SubGraphic.transform.parent = newObj.transform;
                     }
                     // Each new object goes through PoolObject with no delay before it is listed.
                     // ActivateGraphic only picks entries that are not active in the hierarchy.
-                    ABC_Utilities.PoolObject(A, 00);
-                    abilityGroupEnablePool.Add(A);
+                    ABC_Utilities.PoolObject(newObj, 0);
+                    abilityGroupEnablePool.Add(newObj);
                 }
             }
             // In the CreateOne case this is the single object just made, which ActivateGraphic
             // uses at once.
-            return A;
+            return newObj;
         }
         public void CreateObjectPools()
         {

@@ -24,14 +24,14 @@ public partial class ABC_Controller
 
         // This is true only while the button is held. Persistent mode keeps the aesthetics active
         // without setting the override flag.
-        var base_RequestedState = ButtonPressed(ControllerButtonPressState.ShowCrossHair, ControllerButtonPressType.Hold, playerNumber);
+        var showCrossHairRequested = ButtonPressed(ControllerButtonPressState.ShowCrossHair, ControllerButtonPressType.Hold, playerNumber);
         //if key is being held down switch on the showCrosshair bool
-        if (base_RequestedState || persistentCrosshairAestheticMode)
+        if (showCrossHairRequested || persistentCrosshairAestheticMode)
         {
             //only want change overriding bool value once, the script will handle deactivation of state
             if (!showCrossHairOverride)
             {
-                if (base_RequestedState)
+                if (showCrossHairRequested)
                     showCrossHairOverride = true;
             }
 
@@ -83,7 +83,7 @@ public partial class ABC_Controller
 
         // This also runs on the frame after the key is released, and every frame in idle mode,
         // even if the override was never shown.
-        if ((!base_RequestedState && showCrossHairOverride) || inIdleMode)          //no longer pressing the key, stop show overriding the cross hair and end animations
+        if ((!showCrossHairRequested && showCrossHairOverride) || inIdleMode)          //no longer pressing the key, stop show overriding the cross hair and end animations
         {
             showCrossHairOverride = false;
             //if we've turned this part off we don't need to go any further
@@ -472,10 +472,8 @@ public partial class ABC_Controller
             meNavAgent.stoppingDistance += UnityEngine.Random.Range(0.5f, 6f);
 
         //calculate destination from current and destination, and use stopping distance as overall distance of destination we want to achive away from entity
-        var a = meNavAgent.stoppingDistance;
-
         //we've moved far enough away from our last destination with the character, so we can return back to predefined destination
-        if (Vector3.Distance(meTransform.position, currentNavAIDestination.position) >= a - 2.5)
+        if (Vector3.Distance(meTransform.position, currentNavAIDestination.position) >= meNavAgent.stoppingDistance - 2.5)
         {
             navAIChangeDestinationMovingAway = false;
 

@@ -727,8 +727,7 @@ public partial class ABC_Controller : MonoBehaviour
         if (ButtonPressed(ControllerButtonPressState.ConfirmSoftTarget, ControllerButtonPressType.Press, playerNumber))
         {
             softTargetOverride = false;
-            GameObject t = softTarget;
-            SetTarget(t);
+            SetTarget(softTarget);
         }
     }
 

@@ -917,9 +917,9 @@ public partial class ABC_Controller : MonoBehaviour
         if (CurrentWeapons.Count() != 0)
         {
             //Disable All Other Enabled Weapons First
-            foreach (Weapon wepon in CurrentWeapons.ToList().Where(w => w.IsEnabled() && w != CurrentEquippedWeapon))
+            foreach (Weapon weapon in CurrentWeapons.ToList().Where(w => w.IsEnabled() && w != CurrentEquippedWeapon))
             {
-                yield return StartCoroutine(ToggleWeapon(wepon, WeaponState.UnEquip));
+                yield return StartCoroutine(ToggleWeapon(weapon, WeaponState.UnEquip));
             }
 
             //If No Weapon Equipped Equip One
