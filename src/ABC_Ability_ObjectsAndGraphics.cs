@@ -188,7 +188,7 @@ public partial class ABC_Ability
             //add subparticle
             if (this.projToStartPosSubGraphic.GameObject != null)
             {
-                GameObject subObj = UnityEngine.Object.Instantiate(this.projToStartPosSubGraphic.GameObject as GameObject);
+                GameObject subObj = UnityEngine.Object.Instantiate(this.projToStartPosSubGraphic.GameObject);
                 subObj.name = this.projToStartPosSubGraphic.GameObject.name;
                 subObj.transform.position = newObj.transform.position;
                 subObj.transform.rotation = newObj.transform.rotation;
@@ -234,7 +234,7 @@ public partial class ABC_Ability
             //add preparingSubGraphic
             if (this.preparingSubGraphic.GameObject != null)
             {
-                GameObject subObj = UnityEngine.Object.Instantiate(this.preparingSubGraphic.GameObject as GameObject);
+                GameObject subObj = UnityEngine.Object.Instantiate(this.preparingSubGraphic.GameObject);
                 subObj.name = this.preparingSubGraphic.GameObject.name;
                 subObj.transform.position = newObj.transform.position;
                 subObj.transform.rotation = newObj.transform.rotation;
@@ -270,7 +270,7 @@ public partial class ABC_Ability
             //add initiatingSubGraphic child particle
             if (this.initiatingSubGraphic.GameObject != null)
             {
-                GameObject subObj = UnityEngine.Object.Instantiate(this.initiatingSubGraphic.GameObject as GameObject);
+                GameObject subObj = UnityEngine.Object.Instantiate(this.initiatingSubGraphic.GameObject);
                 subObj.name = this.initiatingSubGraphic.GameObject.name;
                 subObj.transform.position = newObj.transform.position;
                 subObj.transform.rotation = newObj.transform.rotation;
@@ -358,7 +358,7 @@ public partial class ABC_Ability
                 //if an effect particle did not exist, just use the generic end ability particle
                 else if (this.abilityEndSubGraphic.GameObject != null)
                 {
-                    GameObject subObj = GameObject.Instantiate(this.abilityEndSubGraphic.GameObject as GameObject);
+                    GameObject subObj = GameObject.Instantiate(this.abilityEndSubGraphic.GameObject);
                     subObj.name = this.abilityEndSubGraphic.GameObject.name;
                     subObj.transform.position = newObj.transform.position;
                     subObj.transform.rotation = newObj.transform.rotation;
@@ -395,7 +395,7 @@ public partial class ABC_Ability
             //add subparticle
             if (this.reloadAbilitySubGraphic.GameObject != null)
             {
-                GameObject subObj = UnityEngine.Object.Instantiate(this.reloadAbilitySubGraphic.GameObject as GameObject);
+                GameObject subObj = UnityEngine.Object.Instantiate(this.reloadAbilitySubGraphic.GameObject);
                 subObj.name = this.reloadAbilitySubGraphic.GameObject.name;
                 subObj.transform.position = newObj.transform.position;
                 subObj.transform.rotation = newObj.transform.rotation;
@@ -430,7 +430,7 @@ public partial class ABC_Ability
             //add subparticle
             if (this.scrollAbilitySubGraphic.GameObject != null)
             {
-                GameObject subObj = UnityEngine.Object.Instantiate(this.scrollAbilitySubGraphic.GameObject as GameObject);
+                GameObject subObj = UnityEngine.Object.Instantiate(this.scrollAbilitySubGraphic.GameObject);
                 subObj.name = this.scrollAbilitySubGraphic.GameObject.name;
                 subObj.transform.position = newObj.transform.position;
                 subObj.transform.rotation = newObj.transform.rotation;
