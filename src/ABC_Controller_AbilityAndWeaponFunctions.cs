@@ -297,7 +297,7 @@ public partial class ABC_Controller : MonoBehaviour
     /// </summary>
     public bool CanActivateAbilitiesFromTriggers()
     {
-        if ((enableAI && aiRestrictSystemTriggers == true))
+        if (enableAI && aiRestrictSystemTriggers == true)
         {
             return false;
         }

@@ -1024,7 +1024,6 @@ public partial class ABC_Controller : MonoBehaviour
     private bool ButtonPressed(ControllerButtonPressState State, ControllerButtonPressType PressType = ControllerButtonPressType.Press, TiltFive.PlayerIndex playerNumber = TiltFive.PlayerIndex.One)
     {
         InputType inputType = InputType.Button;
-        ControllerButtonPressType controllerButtonPressType = PressType;
         // KeyCode defaults to its zero value when the state has no case here.
         KeyCode keyCode = new KeyCode();
         string buttonCode = "";
@@ -1150,7 +1149,7 @@ public partial class ABC_Controller : MonoBehaviour
         }
 
         //If we're using Press
-        if (controllerButtonPressType == ControllerButtonPressType.Press)
+        if (PressType == ControllerButtonPressType.Press)
         {
             if (inputType == InputType.Key)
                 if (ABC_InputManager.GetKeyDown(keyCode, playerNumber))
@@ -1170,7 +1169,7 @@ public partial class ABC_Controller : MonoBehaviour
                 if (ABC_InputManager.GetAxis("Mouse ScrollWheel") < 0.0f)
                     return true;
         }
-        else if (controllerButtonPressType == ControllerButtonPressType.Hold)
+        else if (PressType == ControllerButtonPressType.Hold)
         {
             if (inputType == InputType.Key)
                 if (ABC_InputManager.GetKey(keyCode, playerNumber))
