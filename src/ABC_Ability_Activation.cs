@@ -49,8 +49,7 @@ public partial class ABC_Ability
 
         //Since reloading can be interrupted and can fill the clip one round at a time, 
         //the elapsed time is tracked here rather than waiting out the reloadDuration directly.
-        float reloadTimeTracker = 0f;
-        reloadTimeTracker = Time.time;
+        float reloadTimeTracker = Time.time;
         while (isReloading)
         {
             // The loop ticks every half second, so a reload finishes up to 0.5s after
@@ -178,13 +177,10 @@ public partial class ABC_Ability
         if (AmmoGUIText == null)
             return;
 
-        if (AmmoGUIText != null)
+        if (!Enabled || !UseAmmo || !scrollAbility)
         {
-            if (!Enabled || !UseAmmo || !scrollAbility)
-            {
-                AmmoGUIText.enabled = false;
-                return;
-            }
+            AmmoGUIText.enabled = false;
+            return;
         }
         AmmoGUIText.enabled = true;
         if (useReload)

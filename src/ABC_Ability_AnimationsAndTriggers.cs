@@ -407,7 +407,6 @@ public partial class ABC_Ability
     private bool ButtonPressed(AbilityButtonPressState State, AbillityButtonPressType PressType = AbillityButtonPressType.Press, TiltFive.PlayerIndex playerNumber = TiltFive.PlayerIndex.One)
     {
         var buttonInputType = InputType.Button;
-        AbillityButtonPressType inputPressType = PressType;
         var inputKey = KeyCode.None;
         var inputButton = "";
 
@@ -449,7 +448,7 @@ public partial class ABC_Ability
 
         // Only one of the Key or Button branches can match, based on the stored input type. Other
         // input types return false.
-        if (inputPressType == AbillityButtonPressType.Press)
+        if (PressType == AbillityButtonPressType.Press)
         {
             if (buttonInputType == InputType.Key)
             {
@@ -467,7 +466,7 @@ public partial class ABC_Ability
                 }
             }
         }
-        else if (inputPressType == AbillityButtonPressType.Hold)
+        else if (PressType == AbillityButtonPressType.Hold)
         {
             if (buttonInputType == InputType.Key)
             {

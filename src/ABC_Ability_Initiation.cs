@@ -365,7 +365,7 @@ public partial class ABC_Ability {
 
     IEnumerator InitiateAbility(ABC_IEntity Originator)
     {
-        if ((modifyGameSpeedOnInitiation))
+        if (modifyGameSpeedOnInitiation)
         {
             // An empty required tag list applies the global impact to every originator. Otherwise
             // the originator must carry one of the tags.

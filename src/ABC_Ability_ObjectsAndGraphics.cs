@@ -421,7 +421,7 @@ public partial class ABC_Ability
 
         //create main objects=============================================================================
         //set the amount of objects based on the abilities duration
-        int iterations = CreateOne ? 1 : 1;
+        int iterations = 1;
         for (int i = 0; i < iterations; i++)
         {
             newObj = UnityEngine.Object.Instantiate(this.scrollAbilityGraphic.GameObject);
