@@ -186,7 +186,6 @@ public partial class ABC_Ability
         if (Tags.Count == 0)
             return null;
 
-        GameObject targetedObject = null; //finalTargetedObject
         List<ABC_IEntity> foundObjects = ABC_Utilities.GetAllABCEntitiesInRange(Position, Range, false).ToList();
 
         // Fisher–Yates shuffle: each slot swaps with a random slot from itself to the end, so
@@ -224,7 +223,7 @@ public partial class ABC_Ability
             }
         }
 
-        return targetedObject;
+        return null;
     }
 
     /// <summary>
@@ -515,7 +514,7 @@ public partial class ABC_Ability
         {
             if (tag.HasABCStateManager())
             {
-                if (tag.HasABCStateManager() && !tag.blockSurroundingObjectStatus)
+                if (!tag.blockSurroundingObjectStatus)
                 {
                     // Collection stops adding once the limit is reached, e.g. a limit of 3 keeps
                     // the first 3 matching entities found.
@@ -570,9 +569,8 @@ public partial class ABC_Ability
     /// <param name="StartingPosition"></param>
     private GameObject GetProjectileToStartObject(Vector3 StartingPosition)
     {
-        GameObject ptsObj = null;
         // Reuses an inactive pooled object and grows the pool only when all are in use.
-        ptsObj = projectileToStartPool.Where(obj => !obj.activeInHierarchy).FirstOrDefault();
+        GameObject ptsObj = projectileToStartPool.Where(obj => !obj.activeInHierarchy).FirstOrDefault();
         if (ptsObj == null)
         {
             ptsObj = CreateProjectileToStartObjects(true);
