@@ -314,15 +314,15 @@ public partial class ABC_Ability
         public void ClearObjectPools()
         {
             // main ability object
-            foreach ( GameObject preparingAesthetic in this.abilityPool )
-                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( preparingAesthetic ) );
+            foreach ( GameObject abilityObject in this.abilityPool )
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( abilityObject ) );
             // Each pool is emptied only after its objects have been destroyed, so no destroyed
             // object is left in a list.
             this.abilityPool.Clear();
 
             // initiating
-            foreach ( GameObject preparingAesthetic in this.initiatingPool )
-                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( preparingAesthetic ) );
+            foreach ( GameObject initiatingAesthetic in this.initiatingPool )
+                ABC_Utilities.mbSurrogate.StartCoroutine( DestroyObject( initiatingAesthetic ) );
             this.initiatingPool.Clear();
 
             // scroll activate
@@ -599,7 +599,7 @@ public partial class ABC_Ability
             {
                 // When ActivateAesthetic is false, the graphic call gets true; this mapping is
                 // passed on unchanged.
-                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityActivation, ( ActivateAesthetic ? 0 : 1 ) == 1 );
+                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityActivation, !ActivateAesthetic );
                 
                 // wait only if activate aesthetics have changed
                 if ( ActivateAesthetic )
@@ -648,8 +648,7 @@ public partial class ABC_Ability
                     bool animatorComplete = ( this.scrollAbilityAnimatorParameter != string.Empty ? false : true );
                     // The loop runs for the longer of the two aesthetics. A kind that is not set
                     // up counts as zero and starts complete, so it never gets an end call.
-                    float AestheticDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
-                    float remainingDuration = AestheticDuration;
+                    float remainingDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
 
                     while ( remainingDuration > 0 )
                     {
@@ -718,7 +717,7 @@ public partial class ABC_Ability
                         }
 
                         // remainingDuration drops by one per pass, so the loop can take up to
-                        // about one second longer than AestheticDuration when short waits were
+                        // about one second longer than the longer aesthetic when short waits were
                         // used.
                         remainingDuration--;
                     }
@@ -752,7 +751,7 @@ public partial class ABC_Ability
             // scroll ability swap aesthetic
             if ( this.useScrollAbilityAesthetics == true )
             {
-                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityDeactivation, ( ActivateAesthetic ? 0 : 1 ) == 1 );
+                yield return scrollAbilityAesthetic = ActivateGraphic( Originator, AbilityGraphicType.ScrollAbilityDeactivation, !ActivateAesthetic );
                 
                 // wait only if activate aesthetics have changed
                 if ( ActivateAesthetic )
@@ -799,8 +798,7 @@ public partial class ABC_Ability
                     float animatorDuration = ( this.scrollAbilityDeactivateAnimatorParameter != string.Empty ? this.scrollAbilityDeactivateAnimatorDuration : 0 );
                     bool animationRunnerComplete = ( scrollAbilityDeactivateAnimationRunnerClip.AnimationClip != null ? false : true );
                     bool animatorComplete = ( this.scrollAbilityDeactivateAnimatorParameter != string.Empty ? false : true );
-                    float AestheticDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
-                    float remainingDuration = AestheticDuration;
+                    float remainingDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
 
                     // Same timing loop as when the scroll ability is equipped: steps of at most
                     // one second, and each kind of animation is ended once when its own counter
