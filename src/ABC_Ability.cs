@@ -644,8 +644,8 @@ public partial class ABC_Ability
                     // recalculate ability duration; ability's duration should be big enough to finish with aesthetics
                     float animationRunnerDuration = ( scrollAbilityAnimationRunnerClip.AnimationClip != null ? this.scrollAbilityAnimationRunnerClipDuration : 0 ) + this.scrollAbilityAnimationRunnerClipDelay;
                     float animatorDuration = ( this.scrollAbilityAnimatorParameter != string.Empty ? this.scrollAbilityAnimatorDuration : 0 );
-                    bool animationRunnerComplete = ( scrollAbilityAnimationRunnerClip.AnimationClip != null ? false : true );
-                    bool animatorComplete = ( this.scrollAbilityAnimatorParameter != string.Empty ? false : true );
+                    bool animationRunnerComplete = scrollAbilityAnimationRunnerClip.AnimationClip == null;
+                    bool animatorComplete = this.scrollAbilityAnimatorParameter == string.Empty;
                     // The loop runs for the longer of the two aesthetics. A kind that is not set
                     // up counts as zero and starts complete, so it never gets an end call.
                     float remainingDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
@@ -796,8 +796,8 @@ public partial class ABC_Ability
                     // recalculate ability duration; ability's duration should be big enough to finish with aesthetics
                     float animationRunnerDuration = ( scrollAbilityDeactivateAnimationRunnerClip.AnimationClip != null ? this.scrollAbilityDeactivateAnimationRunnerClipDuration : 0 ) + this.scrollAbilityDeactivateAnimationRunnerClipDelay;
                     float animatorDuration = ( this.scrollAbilityDeactivateAnimatorParameter != string.Empty ? this.scrollAbilityDeactivateAnimatorDuration : 0 );
-                    bool animationRunnerComplete = ( scrollAbilityDeactivateAnimationRunnerClip.AnimationClip != null ? false : true );
-                    bool animatorComplete = ( this.scrollAbilityDeactivateAnimatorParameter != string.Empty ? false : true );
+                    bool animationRunnerComplete = scrollAbilityDeactivateAnimationRunnerClip.AnimationClip == null;
+                    bool animatorComplete = this.scrollAbilityDeactivateAnimatorParameter == string.Empty;
                     float remainingDuration = Mathf.Max( animationRunnerDuration, animatorDuration );
 
                     // Same timing loop as when the scroll ability is equipped: steps of at most

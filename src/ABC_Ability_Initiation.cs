@@ -199,8 +199,8 @@ public partial class ABC_Ability {
 
                 // An animation type with no clip or parameter counts as complete from the start,
                 // so its End call is never made.
-                bool animationRunnerComplete = initiatingAnimationRunnerClip.AnimationClip != null ? false : true;
-                bool animatorComplete = initiatingAnimatorParameter != string.Empty ? false : true;
+                bool animationRunnerComplete = initiatingAnimationRunnerClip.AnimationClip == null;
+                bool animatorComplete = initiatingAnimatorParameter == string.Empty;
 
                 animationRunnerDuration = ModifyTimeByInitiatingAdjustments(Originator, animationRunnerDuration);
                 animatorDuration = ModifyTimeByInitiatingAdjustments(Originator, animatorDuration);
