@@ -722,26 +722,26 @@ public partial class ABC_Controller : MonoBehaviour
 
     public bool DisableWeapon(int WeaponID)
     {
-        Weapon weaponToEnable = FindWeapon(WeaponID);
-        if (weaponToEnable == null)
+        Weapon weaponToDisable = FindWeapon(WeaponID);
+        if (weaponToDisable == null)
         {
             return false;
         }
 
-        weaponToEnable.Disable(meEntity, true);
+        weaponToDisable.Disable(meEntity, true);
 
         return true;
     }
 
     public bool DisableWeapon(string WeaponName)
     {
-        Weapon weaponToEnable = FindWeapon(WeaponName);
-        if (weaponToEnable == null)
+        Weapon weaponToDisable = FindWeapon(WeaponName);
+        if (weaponToDisable == null)
         {
             return false;
         }
 
-        weaponToEnable.Disable(meEntity, true);
+        weaponToDisable.Disable(meEntity, true);
 
         return true;
     }
