@@ -10,7 +10,7 @@ public class ABC_ExportedAbilities : ScriptableObject {
     /// Filled in when the asset instance is created, from the local clock and the current user.
     /// </summary>
     public string creationDate = System.DateTime.Now.ToString();
-    public string createdBy = System.Environment.UserName.ToString();
+    public string createdBy = System.Environment.UserName;
 
     public List<ABC_Ability> ExportedAbilities = new List<ABC_Ability>();
 
